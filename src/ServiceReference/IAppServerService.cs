@@ -17,6 +17,7 @@ namespace KNmPconuBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmPconuWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmPconuWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmPconuWCF/AS_GetParams", ReplyAction="http://kactus/IKNmPconuWCF/AS_GetParamsResponse")]
