@@ -44,8 +44,8 @@ namespace KNmPconuBD
         {
             Set_Appserver(g_valueA, g_valueB);
             // A result of 1 means the replayed login failed. ProgramLogin returns 0 on a transport
-            // error, so that case does not throw here.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // error too, with 0 in place of the output array, so that case throws as well.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
                 throw new COMException(g_Txterror);
             }
@@ -551,13 +551,17 @@ namespace KNmPconuBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the previous one; Dispose only handles the
-            // current channel.
+            // The previous channel is aborted, as it may be faulted or its connection gone.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 
         /// <summary>
-        /// A faulted channel must be aborted, because Close on it would throw.
+        /// A faulted channel must be aborted, because Close on it would throw; so must one whose
+        /// connection is gone without the channel being marked faulted.
         /// </summary>
         public void Dispose()
         {
@@ -570,7 +574,14 @@ namespace KNmPconuBD
                 }
                 else
                 {
-                    channel.Close();
+                    try
+                    {
+                        channel.Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        channel.Abort();
+                    }
                 }
             }
         }
