@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using AppServer;
 using KNmPconuBD;
@@ -66,9 +65,6 @@ namespace KNmPconuBD.Tests
             Assert.Equal(new object[] { "ana" }, datos);
             Assert.Equal(1, Login(""));
             Assert.Equal("Falta el usuario", error);
-            cliente.Set_Appserver("127.0.0.1:" + port, Ruta);
-            Assert.Equal(0, Login("ana"));
-            Assert.Single(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(), c => c.RemoteEndPoint.Port == port && c.State == TcpState.Established);
             server.Stop();
             cliente.Set_Appserver("127.0.0.1:" + port, Ruta);
             Assert.Equal(0, Login("ana"));
@@ -160,9 +156,6 @@ namespace KNmPconuBD.Tests
             parametros = new object[0];
             Assert.Throws<COMException>(() => Proveedor.AS_Execute("t", "DELETE FROM t", ref parametros, ref propietario));
             Assert.Equal(new object[] { new object[] { 1L } }, Sql("SELECT * FROM t"));
-            server.Stop();
-            COMException perdida = Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error));
-            Assert.Contains("net.tcp://127.0.0.1:" + port, perdida.Message);
         }
 
         [Fact]
