@@ -123,7 +123,7 @@ namespace KNmPconuBD
             object[] pDatain;
             // The service contract takes object[]; any non-array value is wrapped as its only
             // element.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 pDatain = (object[])Params;
             }
