@@ -461,8 +461,7 @@ namespace KNmPconuBD
             try
             {
                 object[] pDatain = (object[])pDataIN;
-                int iResult = com.GenerarRMT(pDatain);
-                return iResult;
+                return com.GenerarRMT(pDatain);
             }
             catch (FaultException ex)
             {
